@@ -23,7 +23,8 @@ namespace Sweepwise
             {
                 if (string.IsNullOrEmpty(path) || !Path.IsPathRooted(path)) return false;
                 string trimmed = path.TrimEnd(Separators);
-                if (!string.Equals(Path.GetFullPath(path).TrimEnd(Separators), trimmed, StringComparison.OrdinalIgnoreCase)) return false;
+                // Either separator may stand in a full path, and GetFullPath may turn one into the other.
+                if (!string.Equals(Path.GetFullPath(path).TrimEnd(Separators).Replace('/', '\\'), trimmed.Replace('/', '\\'), StringComparison.OrdinalIgnoreCase)) return false;
                 if (trimmed.Length <= Path.GetPathRoot(path).TrimEnd(Separators).Length) return false;
                 return requireSegment == null
                     || trimmed.Split(Separators).Any(s => string.Equals(s, requireSegment, StringComparison.OrdinalIgnoreCase));
