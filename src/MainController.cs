@@ -157,11 +157,11 @@ public class MainController {
             junk.Clear();
             foreach (var c in cats) { c.PropertyChanged += OnRowChanged; junk.Add(c); }
             status.Text = "Checking installed apps…";
-            var abs = await Task.Run(() => Apps.Scan());
+            var found = await Task.Run(() => Apps.Scan());
             apps.Clear();
             // Apps marked Caution start unselected, so they are removed only when the user ticks
             // them.
-            foreach (var a in abs) { a.Selected = !a.Caution; a.PropertyChanged += OnRowChanged; apps.Add(a); }
+            foreach (var a in found) { a.Selected = !a.Caution; a.PropertyChanged += OnRowChanged; apps.Add(a); }
             bar.Value = ++step * 100.0 / total;
             status.Text = "Checking startup programs…";
             var st = await Task.Run(() => Startup.Scan(admin));
